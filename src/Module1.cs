@@ -2,67 +2,57 @@ using System;
 
 internal unsafe partial class Module1
 {
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe ThreadState* GetThreadState ();
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* GetText (
             WideStringBase* p0);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void DestroyString (
             WideString* p0);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe WideString* ConstructString (
             WideString* p0, 
             System.Char* p1);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CompareWithText (
             WideString* p0, 
             System.Char* p1);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* CopyText (
             System.Char* p0, 
             System.Char* p1);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CopyString (
             System.Char* p0, 
             UInt32 p1, 
             System.Char* p2);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CompareStrings (
             System.Char* p0, 
             System.Char* p1);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 StringLength (
             System.Char* p0);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CopyTextLimited (
             System.Char* p0, 
@@ -70,33 +60,29 @@ internal unsafe partial class Module1
             System.Char* p2, 
             UInt32 p3);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void* AllocateMemory (
             UInt32 p0);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* AppendString (
             System.Char* p0, 
             System.Char* p1);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void FreeMemory (
             void* p0);
     
-    [System.Runtime.InteropServices.DllImportAttribute("", EntryPoint="", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* ProcessStringNative (
             System.Char* p0, 
             System.Char* p1);
     
-    [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.Unmanaged | System.Runtime.CompilerServices.MethodImplOptions.PreserveSig)]
+    [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void NotifyChanged (
             void* p0, 
@@ -179,7 +165,7 @@ internal unsafe partial class Module1
                 DestroyString(existing);
                 FreeMemory((void*)existing);
             }
-            WideString* memory = (WideString*)AllocateMemory(4u);
+            WideString* memory = (WideString*)AllocateMemory((uint)sizeof(WideString));
             WideString* created = null;
             bool constructed = false;
             // constructed is set only after ConstructString returns, so the finally block frees
@@ -556,12 +542,12 @@ internal unsafe partial class Module1
         if ((object)logs != null)
         {
             GeoDotNet.WitsML_Xml.obj_log[] items = logs.log;
-            // Only the first log is examined. It counts as having data only with more than one
-            // logData element.
+            // Only the first log is examined. It counts as having data with at least one logData
+            // element.
             if (items != null && items.Length != 0 && (object)items[0] != null)
             {
                 GeoDotNet.WitsML_Xml.obj_log first = items[0];
-                if (first.logData != null && first.logData.Length > 1)
+                if (first.logData != null && first.logData.Length >= 1)
                 {
                     return 1;
                 }
@@ -587,8 +573,7 @@ internal unsafe partial class Module1
     internal static int IsIntervalInRange(double minDepth, double maxDepth, double topDepth, double bottomDepth, int allowPartial)
     {
         // With allowPartial set, the interval counts if either its top or its bottom falls inside
-        // [minDepth, maxDepth], ends included. An interval with both ends outside the window
-        // returns 0, even one that encloses it.
+        // [minDepth, maxDepth], ends included, or if it encloses the whole window.
         if (allowPartial != 0)
         {
             // Adding 5e-05 before scaling by 10000 and truncating rounds a non-negative depth to
@@ -607,7 +592,7 @@ internal unsafe partial class Module1
             {
                 return 1;
             }
-            return 0;
+            return scaledTop < scaledMin && scaledBottom > (int)((maxDepth + 5e-05) * 10000d) ? 1 : 0;
         }
         // Without allowPartial, the scaled top must be at or above the scaled minDepth and the
         // scaled bottom at or below the scaled maxDepth.
