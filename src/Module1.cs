@@ -400,11 +400,12 @@ internal unsafe partial class Module1
         {
             *(int*)(fields + 10044) = 0;
         }
-        // Each of these fields spans 520 bytes, which is 260 UTF-16 characters.
-        CopyText((System.Char*)(fields + 4836), address);
-        CopyText((System.Char*)(fields + 5356), user);
-        CopyText((System.Char*)(fields + 5876), password);
-        CopyText((System.Char*)(fields + 6396), target);
+        // Each of these fields spans 520 bytes, which is 260 UTF-16 characters; longer text is cut
+        // by the length-limited copy.
+        CopyTextLimited((System.Char*)(fields + 4836), 260u, address, uint.MaxValue);
+        CopyTextLimited((System.Char*)(fields + 5356), 260u, user, uint.MaxValue);
+        CopyTextLimited((System.Char*)(fields + 5876), 260u, password, uint.MaxValue);
+        CopyTextLimited((System.Char*)(fields + 6396), 260u, target, uint.MaxValue);
         *(int*)(fields + 9000) = mode;
         // Options go into a 260-character field through the length-limited copy.
         CopyTextLimited((System.Char*)(fields + 9004), 260u, options, uint.MaxValue);

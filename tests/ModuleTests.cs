@@ -137,6 +137,9 @@ public sealed unsafe class ModuleTests : IDisposable
             new[] { TextAt(settings, 4836), TextAt(settings, 5356), TextAt(settings, 5876), TextAt(settings, 6396), TextAt(settings, 9004) });
         Assert.Equal(3, *(int*)((byte*)settings + 9000));
         Assert.Equal(0, *(int*)((byte*)settings + 10044));
+        *(int*)((byte*)settings + 6916) = 77;
+        Module1.SetServerSettings(settings, Text("a"), Text("u"), Text("p"), Text(new string('t', 300)), 3, Text("gzip"));
+        Assert.Equal((259, 77), (TextAt(settings, 6396).Length, *(int*)((byte*)settings + 6916)));
     }
 
     [Theory]
