@@ -16,9 +16,9 @@ internal unsafe partial class Module1
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 ExecuteText (
-            Session* p0, 
-            System.Char* p1, 
-            Int32 p2);
+            Session* session, 
+            System.Char* text, 
+            Int32 option);
 
     internal static unsafe void ClearStamp(ChangeStamp* stamp)
     {

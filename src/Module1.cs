@@ -9,84 +9,84 @@ internal unsafe partial class Module1
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* GetText (
-            WideStringBase* p0);
+            WideStringBase* wideString);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void DestroyString (
-            WideString* p0);
+            WideString* wideString);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe WideString* ConstructString (
-            WideString* p0, 
-            System.Char* p1);
+            WideString* wideString, 
+            System.Char* text);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.ThisCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CompareWithText (
-            WideString* p0, 
-            System.Char* p1);
+            WideString* wideString, 
+            System.Char* text);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* CopyText (
-            System.Char* p0, 
-            System.Char* p1);
+            System.Char* destination, 
+            System.Char* source);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CopyString (
-            System.Char* p0, 
-            UInt32 p1, 
-            System.Char* p2);
+            System.Char* destination, 
+            UInt32 size, 
+            System.Char* source);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CompareStrings (
-            System.Char* p0, 
-            System.Char* p1);
+            System.Char* left, 
+            System.Char* right);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 StringLength (
-            System.Char* p0);
+            System.Char* text);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe Int32 CopyTextLimited (
-            System.Char* p0, 
-            UInt32 p1, 
-            System.Char* p2, 
-            UInt32 p3);
+            System.Char* destination, 
+            UInt32 size, 
+            System.Char* source, 
+            UInt32 count);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void* AllocateMemory (
-            UInt32 p0);
+            UInt32 size);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.StdCall)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* AppendString (
-            System.Char* p0, 
-            System.Char* p1);
+            System.Char* destination, 
+            System.Char* source);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void FreeMemory (
-            void* p0);
+            void* memory);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe System.Char* ProcessStringNative (
-            System.Char* p0, 
-            System.Char* p1);
+            System.Char* target, 
+            System.Char* source);
     
     [System.Runtime.InteropServices.DllImportAttribute("backendnative", SetLastError=true, CallingConvention=System.Runtime.InteropServices.CallingConvention.Cdecl)]
     [System.Security.SuppressUnmanagedCodeSecurity()]
     internal static extern unsafe void NotifyChanged (
-            void* p0, 
-            Int32 p1);
+            void* context, 
+            Int32 flags);
 
     internal static unsafe ThreadData* GetThreadData()
     {
