@@ -514,7 +514,7 @@ internal unsafe partial class Module1
         else
         {
             // The density value is compared exactly, with no rounding.
-            if (((GeoDotNet.WitsML_Xml.abstractMeasure)density).Value != *(double*)(fields + 760))
+            if (density.Value != *(double*)(fields + 760))
             {
                 return 0;
             }
@@ -617,17 +617,17 @@ internal unsafe partial class Module1
             {
                 return 0;
             }
-            double bottomDepth = ((GeoDotNet.WitsML_Xml.abstractMeasure)bottom).Value * factor;
+            double bottomDepth = bottom.Value * factor;
             int scaledBottom = (int)((bottomDepth + 5e-05) * 10000d);
             return scaledBottom >= (int)((minDepth + 5e-05) * 10000d) && scaledBottom <= (int)((maxDepth + 5e-05) * 10000d) ? 1 : 0;
         }
         if ((object)bottom == null)
         {
-            double topDepth = ((GeoDotNet.WitsML_Xml.abstractMeasure)top).Value * factor;
+            double topDepth = top.Value * factor;
             int scaledTop = (int)((topDepth + 5e-05) * 10000d);
             return scaledTop >= (int)((minDepth + 5e-05) * 10000d) && scaledTop <= (int)((maxDepth + 5e-05) * 10000d) ? 1 : 0;
         }
-        return IsIntervalInRange(minDepth, maxDepth, ((GeoDotNet.WitsML_Xml.abstractMeasure)top).Value * factor, ((GeoDotNet.WitsML_Xml.abstractMeasure)bottom).Value * factor, allowPartial);
+        return IsIntervalInRange(minDepth, maxDepth, top.Value * factor, bottom.Value * factor, allowPartial);
     }
 
     internal static unsafe int IsParameterInRange(GeoDotNet.WitsML_Xml.cs_mudLogParameter parameter, double minDepth, double maxDepth, double factor, double* topDepth, double* bottomDepth, int allowPartial)
@@ -641,13 +641,13 @@ internal unsafe partial class Module1
         // single point at mdTop. A missing mdTop returns 0 before either output is written.
         if (topDepth != null)
         {
-            *topDepth = ((GeoDotNet.WitsML_Xml.abstractMeasure)top).Value * factor;
+            *topDepth = top.Value * factor;
         }
         if (bottomDepth != null)
         {
-            *bottomDepth = ((GeoDotNet.WitsML_Xml.abstractMeasure)top).Value * factor;
+            *bottomDepth = top.Value * factor;
         }
-        double depth = ((GeoDotNet.WitsML_Xml.abstractMeasure)top).Value * factor;
+        double depth = top.Value * factor;
         int scaledDepth = (int)((depth + 5e-05) * 10000d);
         return scaledDepth >= (int)((minDepth + 5e-05) * 10000d) && scaledDepth <= (int)((maxDepth + 5e-05) * 10000d) ? 1 : 0;
     }
