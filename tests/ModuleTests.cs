@@ -48,7 +48,7 @@ public sealed unsafe class ModuleTests : IDisposable
 
     private static string SourceName(AppSettings* settings) => new string((*(WideString**)((byte*)settings + 4832))->Base.Text);
 
-    // Job 1: handles.
+    // Handles.
 
     [Fact]
     public void LogHandle_HoldsTheSetLogUntilFreed()
@@ -111,7 +111,7 @@ public sealed unsafe class ModuleTests : IDisposable
         Assert.True(objectRoot.Slot == null && listRoot.Slot == null && itemRoot.Slot == null);
     }
 
-    // Jobs 2 to 5: settings.
+    // Settings.
 
     [Fact]
     public void SetSourceStrings_ReplacesTheName_AndNullLeavesAValueAsItWas()
@@ -182,7 +182,7 @@ public sealed unsafe class ModuleTests : IDisposable
         Assert.EndsWith("0123456789012345678", TextAt(settings, 72));
     }
 
-    // Job 6: change tracking.
+    // Change tracking.
 
     [Fact]
     public void SetPrimaryValue_StoresBumpsAndMarksTheSharedRecord()
@@ -212,7 +212,7 @@ public sealed unsafe class ModuleTests : IDisposable
         Assert.Equal(2u, Module1.primaryVersion);
     }
 
-    // Job 7: depth window.
+    // Depth window.
 
     [Fact]
     public void IsDepthInRange_ReadsTheWindowInTheCurvesScale()
@@ -241,7 +241,7 @@ public sealed unsafe class ModuleTests : IDisposable
         Assert.Equal(0, Module1.IsDepthInRange(data, 0, 999.99996));
     }
 
-    // Job 8: interval filters.
+    // Interval filters.
 
     [Theory]
     [InlineData(1200d, 1800d, 0, 1)]
@@ -282,7 +282,7 @@ public sealed unsafe class ModuleTests : IDisposable
         Assert.Equal((1200d, 1200d), (top, bottom));
     }
 
-    // Job 9: WITSML content.
+    // WITSML content.
 
     [Fact]
     public void HasLogData_AndHasMudLogs()
@@ -338,7 +338,7 @@ public sealed unsafe class ModuleTests : IDisposable
         Assert.Equal(1, Module1.LithologyMatches(lithology, record));
     }
 
-    // Job 10: strings, text execution, codes and thread data.
+    // Strings, text execution, codes and thread data.
 
     [Fact]
     public void StringsDiffer_ProcessString_ExecuteText()
